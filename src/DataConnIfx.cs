@@ -1,15 +1,12 @@
 using System;
 using Microsoft.VisualStudio.Data;
 using System.Data.Common;
-using IBM.Data.Tools.Common;
 using IBM.Data.Tools.Provider.Common;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
-using Microsoft.VisualStudio.DataTools.Interop;
 using Microsoft.Win32.SafeHandles;
-using System.Data.Design;
 using IBM.Data.Tools.IBMObjects;
 
 using IBM.Data.Tools.db2vcxml;

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.OleDb;
 using System.Data.Common;
 using Microsoft.Win32;
 using IBM.Data.Tools.Provider.Common;

@@ -411,7 +411,7 @@ namespace IBM.Data.Tools.Provider.Informix
                     // parameters.
                     sqlParm6.Value = "R";
 
-                    GroupCollection lengthGroups = Regex.Match(g["ReturnColumn"].Captures[count].Value, SqlPatterns.OptionalLengthSpecPattern).Groups;
+                    GroupCollection lengthGroups = Regex.Match(g["ReturnColumn"].Captures[count].Value, SqlPatterns.ReturnColumnPattern).Groups;
                     if (lengthGroups["Precision"].Captures.Count > 0)
                     {
                         sqlParm3.Value = int.Parse(lengthGroups["Precision"].Value);

@@ -1,0 +1,207 @@
+using System;
+using System.Data;
+using System.Linq;
+using IBM.Data.Informix;
+using IBM.Data.Tools.Provider.Common;
+using IBM.Data.Tools.Provider.Informix;
+using Xunit;
+
+namespace Tests
+{
+	public class CatalogTests
+	{
+		private readonly Stores stores = new Stores();
+
+		private DataTable Fill(VSCommand command)
+		{
+			DataTable dt = new DataTable();
+			stores.Provider.CreateDataAdapter(command).DbDataAdapterInst.Fill(dt);
+			return dt;
+		}
+
+		private static DataRow Row(DataTable dt, string column, string value)
+		{
+			return dt.Rows.Cast<DataRow>().Single(row => row[column].ToString().Trim() == value);
+		}
+
+		[Fact]
+		public void Functions_list_each_function_with_its_language_remarks_and_counts()
+		{
+			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTable();
+
+			Assert.Equal(new[] { "order_total", "ship_info" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["FUNCNAME"]));
+			DataRow total = dt.Rows[0];
+			Assert.Equal("informix", total["FUNCSCHEMA"]);
+			Assert.Equal("SPL", total["LANGUAGE"]);
+			Assert.Equal("Ship charge of an order, at a rate", total["REMARKS"]);
+			Assert.Equal(3L, Convert.ToInt64(total["PARM_COUNT"]));
+			Assert.Equal(2L, Convert.ToInt64(total["RESULT_COLS"]));
+			Assert.Equal("ship_info_v1", dt.Rows[1]["SPECIFICNAME"]);
+		}
+
+		[Fact]
+		public void GetVSDataTable_closes_only_a_connection_it_opened()
+		{
+			VSFunc functions = stores.VSConn.CreateVSFunc();
+
+			functions.GetVSDataTable();
+			Assert.Equal(ConnectionState.Closed, stores.Conn.State);
+
+			stores.Conn.Open();
+			functions.GetVSDataTable();
+			Assert.Equal(ConnectionState.Open, stores.Conn.State);
+		}
+
+		[Fact]
+		public void Function_details_give_directions_precision_scale_and_aliased_return_columns()
+		{
+			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTableDetails("informix", "order_total");
+
+			Assert.Equal(new[] { "IN", "OUT", "INOUT", "R", "R" }, dt.Rows.Cast<DataRow>().Select(row => row["ROWTYPE"].ToString().Trim()));
+			DataRow rate = Row(dt, "PARMNAME", "p_rate");
+			Assert.Equal("decimal", rate["TYPENAME"]);
+			Assert.Equal(5L, rate["LENGTH"]);
+			Assert.Equal(2L, rate["SCALE"]);
+			DataRow total = Row(dt, "PARMNAME", "total");
+			Assert.Equal(12L, total["LENGTH"]);
+			Assert.Equal(2L, total["SCALE"]);
+			Assert.Equal(10L, Row(dt, "PARMNAME", "status")["LENGTH"]);
+			Assert.All(dt.Rows.Cast<DataRow>(), row => Assert.Equal("N", row["AS_LOCATOR"]));
+		}
+
+		[Fact]
+		public void Function_details_give_datetime_fraction_byte_locators_and_unnamed_return_columns()
+		{
+			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTableDetails("informix", "ship_info_v1");
+
+			DataRow when = Row(dt, "PARMNAME", "p_when");
+			Assert.Equal("datetime year to fraction(3)", when["TYPENAME"]);
+			Assert.Equal(3L, when["SCALE"]);
+			DataRow label = Row(dt, "PARMNAME", "p_label");
+			Assert.Equal("byte", label["TYPENAME"]);
+			Assert.Equal("Y", label["AS_LOCATOR"]);
+			DataRow[] returns = dt.Select("ROWTYPE = 'R'");
+			Assert.Equal(new[] { "<expression>", "<expression>" }, returns.Select(row => row["PARMNAME"]));
+			Assert.Equal(5L, returns[1]["SCALE"]);
+		}
+
+		[Fact]
+		public void Table_function_columns_and_source_give_a_layout_without_rows()
+		{
+			VSFunc functions = stores.VSConn.CreateVSFunc();
+			stores.Conn.Open();
+
+			DataTable columns = Fill(functions.GetTableFunctionColumns("informix", "order_total"));
+			DataTable source = Fill(functions.GetSourceSQL("informix", "order_total"));
+
+			Assert.Empty(columns.Rows);
+			Assert.Contains("PARMNAME", columns.Columns.Cast<DataColumn>().Select(column => column.ColumnName));
+			Assert.Empty(source.Rows);
+			Assert.Single(source.Columns);
+		}
+
+		[Fact]
+		public void Function_and_index_lookups_reject_an_empty_schema_or_name()
+		{
+			VSFunc functions = stores.VSConn.CreateVSFunc();
+			VSIndex indexes = stores.VSConn.CreateVSIndex();
+			VSView views = stores.VSConn.CreateVSView();
+
+			Assert.Throws<ArgumentException>(() => functions.GetDbObjectDetails("", "order_total"));
+			Assert.Throws<ArgumentException>(() => functions.GetTableFunctionColumns("informix", null));
+			Assert.Throws<ArgumentException>(() => indexes.GetDbObject("informix", ""));
+			Assert.Throws<ArgumentException>(() => indexes.GetDbObjectDetails(null, "customer"));
+			Assert.Throws<ArgumentException>(() => views.GetDbObjectDetails("informix", ""));
+		}
+
+		[Fact]
+		public void Indexes_list_index_columns_narrowed_by_a_filter()
+		{
+			VSIndex indexes = stores.VSConn.CreateVSIndex();
+
+			Assert.Equal(5, indexes.GetVSDataTable().Rows.Count);
+			indexes.Filter = new FilterInfo { SchemaPattern = "inf%", NamePattern = "cust%" };
+			DataTable dt = indexes.GetVSDataTable();
+			Assert.Equal(new[] { "customer_num", "fname", "lname" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["COLNAME"]).OrderBy(name => name));
+			Assert.Equal(0L, Row(dt, "COLNAME", "customer_num")["USER_DEFINED"]);
+		}
+
+		[Fact]
+		public void Index_GetDbObject_gives_key_column_names_and_the_constraint_type()
+		{
+			DataTable dt = Fill(stores.VSConn.CreateVSIndex().GetDbObject("informix", "customer"));
+
+			Assert.Equal("lname fname", Row(dt, "INDNAME", "ix_cust_name")["COLNAMES"]);
+			Assert.Equal(DBNull.Value, Row(dt, "INDNAME", "ix_cust_name")["UNIQUERULE"]);
+			Assert.Equal("P", Row(dt, "INDNAME", "100_1")["UNIQUERULE"]);
+			Assert.Equal("customer_num", Row(dt, "INDNAME", "100_1")["COLNAMES"]);
+		}
+
+		[Fact]
+		public void Index_details_give_the_index_columns_of_one_table()
+		{
+			DataTable dt = stores.VSConn.CreateVSIndex().GetVSDataTableDetails("informix", "orders");
+
+			Assert.Equal(new[] { "customer_num", "order_num" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["COLNAME"]).OrderBy(name => name));
+		}
+
+		[Fact]
+		public void Views_list_each_view_with_its_pieces_joined_in_seqno_order()
+		{
+			stores.Execute("insert into systables values ('bigview', 'informix', 103, 'V')");
+			stores.Execute("insert into sysviews values (103, 2, 'third'), (103, 0, 'first '), (103, 1, 'second ')");
+
+			DataTable dt = stores.VSConn.CreateVSView().GetVSDataTable();
+
+			Assert.Equal("first second third", Row(dt, "TABNAME", "bigview")["TEXT"]);
+			Assert.Equal("create view \"informix\".custview (firstname,lastname,company) as select x0.fname ,x0.lname ,x0.company from \"informix\".customer x0 where (x0.customer_num > 101 )",
+				Row(dt, "TABNAME", "custview")["TEXT"]);
+			Assert.Equal("informix", Row(dt, "TABNAME", "custview")["TABSCHEMA"]);
+		}
+
+		[Fact]
+		public void Views_are_narrowed_by_a_filter_with_quotes_escaped()
+		{
+			VSView views = stores.VSConn.CreateVSView();
+
+			views.Filter = new FilterInfo { NamePattern = "cust%" };
+			Assert.Single(views.GetVSDataTable().Rows);
+			views.Filter = new FilterInfo { NamePattern = "o'view" };
+			Assert.Empty(views.GetVSDataTable().Rows);
+		}
+
+		[Fact]
+		public void View_details_give_types_lengths_nulls_and_key_columns()
+		{
+			VSView views = stores.VSConn.CreateVSView();
+
+			DataTable view = views.GetVSDataTableDetails("informix", "custview");
+			Assert.Equal(new[] { "firstname", "lastname", "company" }, view.Rows.Cast<DataRow>().Select(row => row["COLNAME"]));
+			Assert.Equal("CHAR", view.Rows[0]["TYPENAME"]);
+			Assert.Equal(15L, view.Rows[0]["LENGTH"]);
+			Assert.Equal("", view.Rows[0]["IDENTITY"]);
+
+			DataTable orders = views.GetVSDataTableDetails("informix", "orders");
+			DataRow key = Row(orders, "COLNAME", "order_num");
+			Assert.Equal("INTEGER", key["TYPENAME"]);
+			Assert.Equal("N", key["NULLS"]);
+			Assert.Equal("1", key["KEYSEQ"]);
+			DataRow charge = Row(orders, "COLNAME", "ship_charge");
+			Assert.Equal("DECIMAL", charge["TYPENAME"]);
+			Assert.Equal(6L, Convert.ToInt64(charge["LENGTH"]));
+			Assert.Equal(2L, Convert.ToInt64(charge["SCALE"]));
+			Assert.Equal("Y", charge["NULLS"]);
+			Assert.Equal("-1", charge["KEYSEQ"]);
+		}
+
+		[Fact]
+		public void View_GetDbObject_builds_its_query_on_a_catalog_this_server_lacks()
+		{
+			VSCommand command = stores.VSConn.CreateVSView().GetDbObject("informix", "custview");
+
+			Assert.Contains("FROM SYSCAT.TABLES", command.DbCommandInst.CommandText);
+			IfxException e = Assert.Throws<IfxException>(() => Fill(command));
+			Assert.Contains("[42S02]", e.Message);
+		}
+	}
+}
