@@ -120,6 +120,8 @@ namespace Tests
 			VSIndex indexes = stores.VSConn.CreateVSIndex();
 
 			Assert.Equal(5, indexes.GetVSDataTable().Rows.Count);
+			indexes.Filter = new FilterInfo { SchemaPattern = "nobody" };
+			Assert.Empty(indexes.GetVSDataTable().Rows);
 			indexes.Filter = new FilterInfo { SchemaPattern = "inf%", NamePattern = "cust%" };
 			DataTable dt = indexes.GetVSDataTable();
 			Assert.Equal(new[] { "customer_num", "fname", "lname" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["COLNAME"]).OrderBy(name => name));

@@ -19,7 +19,7 @@ namespace Tests
 
 		internal Stores()
 		{
-			Conn = new IfxConnection("Database=" + Path.Combine(Path.GetTempPath(), "stores_test_" + Guid.NewGuid().ToString("N") + ".db"));
+			Conn = new IfxConnection("Database=" + Path.Combine(AppContext.BaseDirectory, "stores_" + Guid.NewGuid().ToString("N") + ".db"));
 			Conn.Open();
 			foreach (string statement in Regex.Split(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "stores.sql")), @";(?=(?:[^']*'[^']*')*[^']*$)"))
 			{

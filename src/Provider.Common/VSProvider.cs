@@ -47,7 +47,7 @@ namespace IBM.Data.Tools.Provider.Common
 	/// </summary>
 	public abstract class VSProvider
 	{
-		public VSProvider()
+		protected VSProvider()
 		{
 			InitializeFeatureList();
 			SignUpFeatureList();
