@@ -13,15 +13,16 @@ namespace IBM.Data.Tools.Provider.Common
 		public DbCommand DbCommandInst { get; }
 	}
 
+	/// <summary>
+	/// A provider's data adapter; the provider that made it is not kept.
+	/// </summary>
 	public class VSDataAdapter
 	{
 		public VSDataAdapter(DbDataAdapter dbDataAdapter, VSProvider provider)
 		{
 			DbDataAdapterInst = dbDataAdapter;
-			Provider = provider;
 		}
 
 		public DbDataAdapter DbDataAdapterInst { get; }
-		public VSProvider Provider { get; }
 	}
 }
