@@ -40,6 +40,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Functions_list_keeps_text_columns_when_the_first_function_has_no_remark_or_language()
+		{
+			stores.Execute("delete from sysprocbody where procid = 1 and datakey = 'D'");
+			stores.Execute("insert into sysprocbody values (2, 'D', 1, 'Fee owed by a member')");
+			stores.Execute("update sysprocedures set langid = 9 where procid = 1");
+
+			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTable();
+
+			Assert.Equal(new object[] { DBNull.Value, "Fee owed by a member" }, dt.Rows.Cast<DataRow>().Select(row => row["REMARKS"]));
+			Assert.Equal(new object[] { DBNull.Value, "SPL" }, dt.Rows.Cast<DataRow>().Select(row => row["LANGUAGE"]));
+		}
+
+		[Fact]
 		public void GetVSDataTable_closes_only_a_connection_it_opened()
 		{
 			VSFunc functions = stores.VSConn.CreateVSFunc();

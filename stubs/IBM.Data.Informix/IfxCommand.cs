@@ -98,7 +98,9 @@ namespace IBM.Data.Informix
         private static string Translate(string sql, bool plusExists)
         {
             sql = Regex.Replace(sql, @"\binformix\.", "", Options);
-            sql = Regex.Replace(sql, @"\btrim\s*\(\s*trailing\s+' '\s+from\s+", "rtrim(", Options);
+            // The server's TRIM gives a character type: the cast keeps that type on a temp table's
+            // column, whatever its first value.
+            sql = Regex.Replace(sql, @"\btrim\s*\(\s*trailing\s+' '\s+from\s+((?>[^()]+|\((?<open>)|\)(?<-open>))*)\)", "cast(rtrim($1) as text)", Options);
             sql = Regex.Replace(sql, @"\bnvl\s*\(", "ifnull(", Options);
             sql = Regex.Replace(sql, @"::lvarchar\b", "", Options);
             if (plusExists)
