@@ -62,16 +62,15 @@ namespace IBM.Data.Tools.Provider.Informix
 				filter = Filter.GetFilterString("FUNCSCHEMA",
 					"FUNCNAME");
 			}
-			// When no Filter is set, BuildSqlStmt receives null and the where clause ends up
-			// empty.
+			// When no Filter is set, BuildSqlStmt receives null and every routine is taken.
 			return GetSQLCommand(BuildSqlStmt(filter));
 		}
 
 
 		private string BuildSqlStmt(string detailsFilterString)
 		{
-			if ( detailsFilterString == null)
-				detailsFilterString = "";
+			if ( String.IsNullOrEmpty(detailsFilterString))
+				detailsFilterString = " 1 = 1 \n";
 
 			string filter = null;
 

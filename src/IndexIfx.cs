@@ -83,8 +83,8 @@ namespace IBM.Data.Tools.Provider.Informix
 				"  ELSE '' END) from " +
 				" systables where tabid = 1) ";
 
-			// The schema is matched against the index owner t1.owner, not the table owner.
-			string whereClause = "  t1.owner = '" + schemaName.Replace("'", "''") +
+			// The schema is matched against the table owner t2.owner, as in the listing.
+			string whereClause = "  t2.owner = '" + schemaName.Replace("'", "''") +
 				"' AND t2.tabname = '" + uniqueName.Replace("'", "''") + "'";
 
 			// Appends parts 2 to 16, each with a leading blank, so COLNAMES holds all key columns

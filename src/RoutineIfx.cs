@@ -15,14 +15,14 @@ namespace IBM.Data.Tools.Provider.Informix
 
         /// <summary>
         /// Fills a temp table with one row per routine whose isproc flag equals isProc, then sets
-        /// numRetCols from the comma count in ret_types. The table name is returned through
-        /// tempRoutineList.
+        /// numRetCols from the commas outside brackets in ret_types. The table name is returned
+        /// through tempRoutineList.
         /// </summary>
         internal static void BuildRoutineTable(DbConnection conn, char isProc, out string tempRoutineList)
         {
             DbCommand sqlCmd, sqlCmd2;
             DbParameter sqlParm1, sqlParm2;
-            DbDataReader dr;
+            DbDataReader dr = null;
             string docstring = "";
 
             // The process id and thread hash keep concurrent callers on the same server from
@@ -111,10 +111,11 @@ namespace IBM.Data.Tools.Provider.Informix
                     sqlParm2.Value = dr.GetInt32(0);
                     docstring = dr.GetString(1);
                     // An empty ret_types leaves numRetCols at the 0 set by the select. Otherwise
-                    // the count is commas plus one, for example "integer,char(10)" gives 2.
+                    // the count is commas outside brackets plus one, for example
+                    // "decimal(12,2),char(10)" gives 2.
                     if (docstring.Length > 0)
                     {
-                        rtnTypes = System.Text.RegularExpressions.Regex.Split(docstring, ",");
+                        rtnTypes = System.Text.RegularExpressions.Regex.Split(docstring, @",(?![^(]*\))");
                         sqlParm1.Value = rtnTypes.Length;
 
                         sqlCmd2.ExecuteNonQuery();
@@ -123,12 +124,13 @@ namespace IBM.Data.Tools.Provider.Informix
                 dr.Close();
             }
             catch (Exception e3) { throw e3; }
+            finally { if (dr != null) dr.Close(); }
         }
 
 
         /// <summary>
-        /// Parses the concatenated body text of the routines selected by RoutineList and inserts
-        /// one row per parameter and per return column into a new temp table. RoutineList is
+        /// Parses the body text of each routine selected by RoutineList and inserts one row per
+        /// parameter and per return column into a new temp table. RoutineList is
         /// spliced into the WHERE clause and must supply the first condition without a leading
         /// "and".
         /// </summary>
@@ -140,7 +142,9 @@ namespace IBM.Data.Tools.Provider.Informix
         {
             DbCommand sqlCmd;
             DbParameter sqlParm1, sqlParm2, sqlParm3, sqlParm4, sqlParm5, sqlParm6, sqlParm7;
-            DbDataReader dr;
+            DbDataReader dr = null;
+            // Owner, name, specific name and body text of each routine, in procid order.
+            List<string[]> routines = new List<string[]>();
 
             tempRoutineDetails = "_vsiRoutineDetails" + Process.GetCurrentProcess().Id + "_" + System.Threading.Thread.CurrentThread.GetHashCode();
             sqlCmd = conn.CreateCommand();
@@ -202,26 +206,28 @@ namespace IBM.Data.Tools.Provider.Informix
                    "    b.procid, b.seqno";
                 dr = sqlCmd.ExecuteReader();
 
-                StringBuilder sb = new StringBuilder(32768);
-
-                String owner = null, name = null, specificName = null;
+                int procid = 0;
 
                 while (dr.Read())
                 {
-                    // Owner and names come from the first row only, and all chunks are appended
-                    // into one text; all rows are therefore treated as one routine.
-                    if (owner == null)
+                    // A new procid starts the next routine; its chunks are appended to its own text.
+                    if (routines.Count == 0 || dr.GetInt32(0) != procid)
                     {
                         // For each new routine, we need to create the insert and register the parameters
-                        owner = dr.GetString(1);
-                        name = dr.GetString(2);
-                        specificName = dr.GetString(3);
+                        procid = dr.GetInt32(0);
+                        routines.Add(new string[] { dr.GetString(1), dr.GetString(2), dr.GetString(3), "" });
                     }
-                    sb.Append(dr.GetString(5));
+                    routines[routines.Count - 1][3] += dr.GetString(5);
                 }
                 dr.Close();
+            }
+            catch (Exception e3) { throw e3; }
+            finally { if (dr != null) dr.Close(); }
 
-                String text = sb.ToString();
+            foreach (string[] routine in routines)
+            {
+                String owner = routine[0], name = routine[1], specificName = routine[2];
+                String text = routine[3];
 
                 sqlCmd = conn.CreateCommand();
                 // Owner and names are embedded as escaped literals because they are fixed for
@@ -400,10 +406,10 @@ namespace IBM.Data.Tools.Provider.Informix
                         sqlParm7.Value = "N";
                     }
 
-                    // If any return column has an alias, index count is assumed to line up with
-                    // it; with no aliases at all the name is "<expression>".
-                    if (g["ColumnName"].Captures.Count > 0)
-                        sqlParm1.Value = g["ColumnName"].Captures[count].Value;
+                    // A return column takes its own alias; one without an alias is "<expression>".
+                    Group alias = Regex.Match(g["ReturnColumn"].Captures[count].Value, SqlPatterns.ReturnColumnPattern).Groups["ColumnName"];
+                    if (alias.Success)
+                        sqlParm1.Value = alias.Value;
                     else
                         sqlParm1.Value = "<expression>";
 
@@ -443,7 +449,6 @@ namespace IBM.Data.Tools.Provider.Informix
                     count++;
                 }
             }
-            catch (Exception e3) { throw e3; }
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ namespace IBM.Data.Tools.Provider.Informix
             OptionalScaleSpecPattern = @"(?:" + ScaleSpecPattern + "){0,1}";
             OptionalLengthSpecPattern = @"(?:" + WhitespaceOptional + PrecisionSpecPattern + "|" + PrecisionScaleSpecPattern + "){0,1}";
 
-            DateTimeFieldPattern = "(?:YEAR|MONTH|DAY|HOUR|MINUTE|FRACTION)";
+            DateTimeFieldPattern = "(?:YEAR|MONTH|DAY|HOUR|MINUTE|SECOND|FRACTION)";
             // A DATETIME qualifier takes only an optional scale after its last field, for example
             // "DATETIME YEAR TO FRACTION(3)" gives Scale 3.
             DatetimePattern = "(?i)(datetime" + WhitespaceRequired + DateTimeFieldPattern + WhitespaceRequired + "TO" + WhitespaceRequired + DateTimeFieldPattern + WhitespaceOptional + OptionalScaleSpecPattern + ")";

@@ -92,7 +92,7 @@ namespace IBM.Data.Tools.Provider.Informix
             // The pieces are copied to a temp table in a fixed tabid and seqno order so the
             // aggregate sees them in that order. The cast to lvarchar gives sum() the type that
             // plus accepts.
-            base.ExecuteCommand(" select tabid, seqno, viewtext::lvarchar viewtext from sysviews order by tabid asc, seqno desc into temp ifx_vs_2005_view_enum_temp1; ");
+            base.ExecuteCommand(" select tabid, seqno, viewtext::lvarchar viewtext from sysviews order by tabid asc, seqno asc into temp ifx_vs_2005_view_enum_temp1; ");
             // Each view's definition is stored in sysviews as several rows keyed by seqno; summing
             // viewtext through the temporary plus function joins those pieces into one TEXT value
             // per view, grouped by tabid. The filter is spliced in before the join condition, so
@@ -187,7 +187,7 @@ namespace IBM.Data.Tools.Provider.Informix
                 + Environment.NewLine
                 + "                          (SELECT UPPER(x.name) FROM sysxtdtypes x "
                 + Environment.NewLine
-                + "                          WHERE extended_id=x.extended_id                         "
+                + "                          WHERE c.extended_id=x.extended_id                         "
                 + Environment.NewLine
                 + "                          ) ELSE"
                 + Environment.NewLine

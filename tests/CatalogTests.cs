@@ -27,6 +27,8 @@ namespace Tests
 		[Fact]
 		public void Functions_list_each_function_with_its_language_remarks_and_counts()
 		{
+			stores.Execute("update sysprocbody set data = 'decimal(12,2),char(10)' where procid = 1 and datakey = 'R'");
+
 			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTable();
 
 			Assert.Equal(new[] { "order_total", "ship_info" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["FUNCNAME"]));
@@ -37,6 +39,7 @@ namespace Tests
 			Assert.Equal(3L, Convert.ToInt64(total["PARM_COUNT"]));
 			Assert.Equal(2L, Convert.ToInt64(total["RESULT_COLS"]));
 			Assert.Equal("ship_info_v1", dt.Rows[1]["SPECIFICNAME"]);
+			Assert.Equal(2L, Convert.ToInt64(dt.Rows[1]["RESULT_COLS"]));
 		}
 
 		[Fact]
@@ -96,6 +99,29 @@ namespace Tests
 			DataRow[] returns = dt.Select("ROWTYPE = 'R'");
 			Assert.Equal(new[] { "<expression>", "<expression>" }, returns.Select(row => row["PARMNAME"]));
 			Assert.Equal(5L, returns[1]["SCALE"]);
+		}
+
+		[Fact]
+		public void Function_details_give_each_routine_that_shares_the_name()
+		{
+			stores.Execute("insert into sysprocedures values ('order_total', 'informix', 4, 'O', 1, 'f', null, null, 'I', 2, 'datetime')");
+			stores.Execute("insert into sysprocbody values (4, 'T', 1, 'create function informix.order_total(p_when datetime hour to second) returning integer, char(5) as code;')");
+
+			DataTable dt = stores.VSConn.CreateVSFunc().GetVSDataTableDetails("informix", "order_total");
+
+			Assert.Equal(8, dt.Rows.Count);
+			Assert.Equal("datetime hour to second", Row(dt, "PARMNAME", "p_when")["TYPENAME"]);
+			Assert.Equal(new[] { "total", "status", "<expression>", "code" }, dt.Select("ROWTYPE = 'R'").Select(row => row["PARMNAME"]));
+		}
+
+		[Fact]
+		public void Function_details_without_a_filter_give_every_routine()
+		{
+			stores.Conn.Open();
+
+			DataTable dt = Fill(stores.VSConn.CreateVSFunc().GetDbObjectDetails());
+
+			Assert.Equal(new[] { "add_customer", "order_total", "ship_info_v1" }, dt.Rows.Cast<DataRow>().Select(row => (string)row["SPECIFICNAME"]).Distinct().OrderBy(name => name));
 		}
 
 		[Fact]
@@ -189,9 +215,12 @@ namespace Tests
 		public void View_details_give_types_lengths_nulls_and_key_columns()
 		{
 			VSView views = stores.VSConn.CreateVSView();
+			stores.Execute("insert into sysxtdtypes values (1, 'informix', 'point'), (2, 'informix', 'circle')");
+			stores.Execute("insert into syscolumns values ('area', 102, 4, 41, 8, 2)");
 
 			DataTable view = views.GetVSDataTableDetails("informix", "custview");
-			Assert.Equal(new[] { "firstname", "lastname", "company" }, view.Rows.Cast<DataRow>().Select(row => row["COLNAME"]));
+			Assert.Equal(new[] { "firstname", "lastname", "company", "area" }, view.Rows.Cast<DataRow>().Select(row => row["COLNAME"]));
+			Assert.Equal("CIRCLE", view.Rows[3]["TYPENAME"]);
 			Assert.Equal("CHAR", view.Rows[0]["TYPENAME"]);
 			Assert.Equal(15L, view.Rows[0]["LENGTH"]);
 			Assert.Equal("", view.Rows[0]["IDENTITY"]);

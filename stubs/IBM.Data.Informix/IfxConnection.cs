@@ -56,9 +56,9 @@ namespace IBM.Data.Informix
                 }
                 return args.Length % 2 == 0 ? args[args.Length - 1] : null;
             });
-            // plus is the lvarchar concatenation: each row is its first argument and the running
-            // text its second.
-            Session.CreateAggregate("ifx_plus_sum", (string)null, (string text, string row) => text == null ? row : row + text);
+            // plus is the lvarchar concatenation: the running text is its first argument and each
+            // row its second.
+            Session.CreateAggregate("ifx_plus_sum", (string)null, (string text, string row) => text == null ? row : text + row);
             Session.CreateFunction("ifx_param_types", (long procid) => ParamTypes(procid));
             Session.CreateFunction("ifx_param_ids", (long procid) => TypeIds(ParamTypes(procid)));
             Session.CreateFunction("ifx_ret_types", (long procid) => RetTypes(procid));
@@ -195,7 +195,7 @@ namespace IBM.Data.Informix
         {
             if (types.Length == 0)
                 return "";
-            return String.Join(",", types.Split(',').Select(type =>
+            return String.Join(",", Regex.Split(types, @",(?![^(]*\))").Select(type =>
             {
                 string name = Regex.Match(type, @"\w+").Value.ToLower();
                 int code = Array.IndexOf(TypeCodes, name);
