@@ -57,7 +57,7 @@ namespace IBM.Data.Tools.Provider.Informix
             modelConn.CurrentSchema = this.CurrentSchema;
         }
         
-        int dtiTimeout;
+        int timeout;
         /// <summary>
         /// Serialized as the TIMEOUT attribute; stored without range checks, so zero or negative
         /// values pass through to SetTimeout unchanged.
@@ -68,11 +68,11 @@ namespace IBM.Data.Tools.Provider.Informix
             
             get
             {
-                return this.dtiTimeout;
+                return this.timeout;
             }
             set
             {
-                this.dtiTimeout = value;
+                this.timeout = value;
             }
         }
         

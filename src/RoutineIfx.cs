@@ -23,7 +23,7 @@ namespace IBM.Data.Tools.Provider.Informix
             DbCommand sqlCmd, sqlCmd2;
             DbParameter sqlParm1, sqlParm2;
             DbDataReader dr = null;
-            string docstring = "";
+            string retTypeList = "";
 
             // The process id and thread hash keep concurrent callers on the same server from
             // sharing one temp table name.
@@ -109,13 +109,13 @@ namespace IBM.Data.Tools.Provider.Informix
 
                     count++;
                     sqlParm2.Value = dr.GetInt32(0);
-                    docstring = dr.GetString(1);
+                    retTypeList = dr.GetString(1);
                     // An empty ret_types leaves numRetCols at the 0 set by the select. Otherwise
                     // the count is commas outside brackets plus one, for example
                     // "decimal(12,2),char(10)" gives 2.
-                    if (docstring.Length > 0)
+                    if (retTypeList.Length > 0)
                     {
-                        rtnTypes = System.Text.RegularExpressions.Regex.Split(docstring, @",(?![^(]*\))");
+                        rtnTypes = System.Text.RegularExpressions.Regex.Split(retTypeList, @",(?![^(]*\))");
                         sqlParm1.Value = rtnTypes.Length;
 
                         sqlCmd2.ExecuteNonQuery();

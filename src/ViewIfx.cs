@@ -9,14 +9,14 @@ namespace IBM.Data.Tools.Provider.Informix
 {
     public class ViewIfx : VSView
     {
-        IBM.Data.Tools.Provider.Common.VSConnection bd;
+        IBM.Data.Tools.Provider.Common.VSConnection vsConnection;
         /// <summary>
-        /// The connection is also passed to the base class; the bd field keeps a second reference
-        /// to it.
+        /// The connection is also passed to the base class; the vsConnection field keeps a second
+        /// reference to it.
         /// </summary>
         public ViewIfx(IBM.Data.Tools.Provider.Common.VSConnection vsConnection) : base(vsConnection)
         {
-            this.bd = vsConnection;
+            this.vsConnection = vsConnection;
         }
 
         /// <summary>
