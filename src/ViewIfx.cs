@@ -144,7 +144,7 @@ namespace IBM.Data.Tools.Provider.Informix
             if (schemaName == null || schemaName.Length == 0 || uniqueName == null || uniqueName.Length == 0)
             {
                 VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.VSCONNECTION).TraceError, "ArgumentException: GetDbObjectDetails");
-                VsaiDB2Trace.FncData(729, 1, "ArgumentException: GetDbObjectDetails");
+                VsaiDB2Trace.FncData(729, TraceStatus.Error, "ArgumentException: GetDbObjectDetails");
                 throw new ArgumentException("GetDbObjectDetails");
             }
             else
