@@ -171,9 +171,7 @@ namespace IBM.Data.Tools.Provider.Informix
         /// <returns>An array of the identifier parts.</returns>
         protected override string[] SplitIntoParts(string typeName, string identifier)
         {
-            string[] identifierParts = base.SplitIntoParts(typeName, identifier);
-
-            return identifierParts;
+            return base.SplitIntoParts(typeName, identifier);
         }
 
         /// <summary>
@@ -210,13 +208,9 @@ namespace IBM.Data.Tools.Provider.Informix
         /// <returns>Unquoted identifier part.</returns>
         protected override object UnformatPart(string typeName, string identifierPart)
         {
-          object unformattedPart = default(object);
-          
           // Quotes are removed with the server-specific rule, so parts split from quoted names
           // come back in the form this formatter produces.
-          unformattedPart = SQLIdentifierFormatter.ParseUserIdentifier(identifierPart, FormatFlags.RemoveQuotingINF);
-         
-          return unformattedPart;
+          return SQLIdentifierFormatter.ParseUserIdentifier(identifierPart, FormatFlags.RemoveQuotingINF);
        
         }
         #endregion

@@ -223,7 +223,7 @@ namespace IBM.Data.Tools.Provider.Informix
         /// </summary>
         public override DbType ConvertToDbType(String ifxTypeName)
         {
-            IfxType type = default(IfxType);
+            IfxType type;
 
             if ((ifxTypeName == null) || (ifxTypeName.Length == 0))
             {

@@ -21,10 +21,9 @@ namespace IBM.Data.Tools.Provider.Informix
 				throw new ArgumentException("GetDbObjectDetails");
 			}
 
-			string sql = "";
 			// The filter begins with AND because BuildStmt appends it directly after its own where
 			// conditions; quotes are doubled before embedding.
-			sql = " AND t2.owner='" + schemaName.Replace("'", "''") + "' AND t2.tabname = '" + uniqueName.Replace("'", "''") + "'";
+			string sql = " AND t2.owner='" + schemaName.Replace("'", "''") + "' AND t2.tabname = '" + uniqueName.Replace("'", "''") + "'";
 
 			return GetSQLCommand(BuildStmt(sql));
 		}
@@ -32,8 +31,7 @@ namespace IBM.Data.Tools.Provider.Informix
 		//--------------------------------------------------------------------
 		private string BuildStmt(string filterString)
 		{
-			string str = "";
-			str = "SELECT TRIM(t1.owner) as INDSCHEMA," +
+			return "SELECT TRIM(t1.owner) as INDSCHEMA," +
 				"t1.idxname as INDNAME, TRIM(t2.owner) as TABSCHEMA," +
 				"t2.tabname as TABNAME,  t1.nunique as UNIQUERULE, t1.idxtype as INDEXTYPE, 'UNKNOWN' as IENAME , ' ' as REMARKS , " +
 				"' ' as PCTFREE,' ' as MINPCTUSED, ' ' as REVERSE_SCANS,  (CASE WHEN SUBSTR(t1.idxname, 1, 1) = ' '" +
@@ -42,7 +40,6 @@ namespace IBM.Data.Tools.Provider.Informix
 				"WHERE t1.tabid=t2.tabid AND t2.tabid=t3.tabid AND t3.colno " +
 				" IN (part1, part2, part3, part4, part5, part6, part7, part8, part9, part10, part11, part12, part13," +
 				" part14, part15, part16) " + filterString;
-			return str;
 		}
 
 		////////////////////////////////////////////////////////////// 
