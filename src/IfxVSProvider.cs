@@ -31,7 +31,7 @@ namespace IBM.Data.Tools.Provider.Informix
         public IfxVSProvider()
             : base()
         {
-            VSTrace.SetTraceLevel(VSComponent.IfxVSProvider, System.Diagnostics.TraceLevel.Info);
+            VSTrace.SetTraceLevel(VSComponent.IfxVSProvider, TraceLevel.Info);
             // Connection string key the base provider reads as the user name.
             this.UserIDProperty = "User ID";
         }        
@@ -46,14 +46,14 @@ namespace IBM.Data.Tools.Provider.Informix
         /// </summary>
         public override void SignUpFeatureList()
         {
-            VSTrace.EnterIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
+            VSTrace.EnterIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
             base.SignUpFeatureList();
 
             ListOfFeatures.SetFeature(ProviderFeature.SupportsActiveConnectScrollStatic, SupportEnum.True);
             ListOfFeatures.SetFeature(ProviderFeature.SupportsIDataAdapter, SupportEnum.True);
             ListOfFeatures.SetFeature(ProviderFeature.IsDotNetDataSource, SupportEnum.True);
 
-            VSTrace.ExitIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
+            VSTrace.ExitIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
         }        
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace IBM.Data.Tools.Provider.Informix
             VSConnection connection = null;
             bool bIsOpen = false;
 
-            VSTrace.EnterIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);            
+            VSTrace.EnterIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);            
             VsaiDB2Trace.FncEntry(IfxTraceId);
 
             if (dbConnection != null)
@@ -76,7 +76,7 @@ namespace IBM.Data.Tools.Provider.Informix
 
                 if (ifxConnection == null)
                 {
-                    VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "CreateConnection: Could not cast DbConnection to IfxConnection");
+                    VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "CreateConnection: Could not cast DbConnection to IfxConnection");
                     VsaiDB2Trace.FncData(IfxTraceId, IfxTraceNotValidConnection,  "CreateConnection: Could not cast DbConnection to IfxConnection");
                     throw new ArgumentException("CreateConnection: Could not cast DbConnection to IfxConnection");
                 }
@@ -102,14 +102,14 @@ namespace IBM.Data.Tools.Provider.Informix
                     {
                         if (serverType.Length == 0)
                         {
-                            VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerType from IfxConnection");
+                            VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerType from IfxConnection");
                             VsaiDB2Trace.FncData(IfxTraceId, IfxTraceInvalidServerType,  "Could not get ServerType from IfxConnection");
                             throw new CreateConnectionException("Could not get ServerType from IfxConnection");
                         }
                     }
                     else
                     {
-                        VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerType from IfxConnection");
+                        VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerType from IfxConnection");
                         VsaiDB2Trace.FncData(IfxTraceId, IfxTraceInvalidServerType,  "Could not get ServerType from IfxConnection");
                         throw new CreateConnectionException("Could not get ServerType from IfxConnection");
                     }
@@ -118,21 +118,21 @@ namespace IBM.Data.Tools.Provider.Informix
                     {
                         if (serverVersion.Length == 0)
                         {
-                            VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerVersion from IfxConnection");
+                            VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerVersion from IfxConnection");
                             VsaiDB2Trace.FncData(IfxTraceId, IfxTraceInvalidServerVersion,  "Could not get ServerVersion from IfxConnection");
                             throw new CreateConnectionException("Could not get ServerVersion from IfxConnection");
                         }
                     }
                     else
                     {
-                        VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerVersion from IfxConnection");
+                        VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError,  "Could not get ServerVersion from IfxConnection");
                         VsaiDB2Trace.FncData(IfxTraceId, IfxTraceInvalidServerVersion,  "Could not get ServerVersion from IfxConnection");
                         throw new CreateConnectionException("Could not get ServerVersion from IfxConnection");
                     }                        
 
                     // The version is written at error level, so it reaches the trace whenever
                     // errors are traced.
-                    VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, serverVersion);
+                    VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, serverVersion);
                     VsaiDB2Trace.FncData(IfxTraceId, IfxTraceServerVersion, serverVersion);
                     // Runs while the connection is still open; it is closed in the finally block
                     // once this returns.
@@ -140,7 +140,7 @@ namespace IBM.Data.Tools.Provider.Informix
                 }
                 catch (Exception e)
                 {
-                    VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
+                    VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
                     VsaiDB2Trace.FncData(IfxTraceId, IfxTraceConnectionFailed, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
                     VsaiDB2Trace.FncData(IfxTraceId, IfxTraceStackTrace, e.StackTrace);
                     throw new CreateConnectionException("Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString(), e);
@@ -157,18 +157,18 @@ namespace IBM.Data.Tools.Provider.Informix
                 // version.
                 if (connection == null)
                 {
-                    VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
+                    VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceError, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
                     VsaiDB2Trace.FncData(IfxTraceId, IfxTraceNoConnection, "Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
                     throw new CreateConnectionException("Could not create VSConnection:" + this.ExtensionName + dbConnection.ToString());
                 }
             }
             else
             {
-                VSTrace.WriteLineIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.VSProvider).TraceError, "CreateConnection: DbConnection is null");
+                VSTrace.WriteLineIf(VSTrace.GetTraceSwitch(VSComponent.VSProvider).TraceError, "CreateConnection: DbConnection is null");
                 throw new ArgumentException("CreateConnection: DbConnection is null");
             }
 
-            VSTrace.ExitIf(IBM.Data.Tools.Utilities.Common.VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
+            VSTrace.ExitIf(VSTrace.GetTraceSwitch(VSComponent.IfxVSProvider).TraceInfo);
             return connection;
         }
 

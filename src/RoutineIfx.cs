@@ -115,7 +115,7 @@ namespace IBM.Data.Tools.Provider.Informix
                     // "decimal(12,2),char(10)" gives 2.
                     if (retTypeList.Length > 0)
                     {
-                        rtnTypes = System.Text.RegularExpressions.Regex.Split(retTypeList, @",(?![^(]*\))");
+                        rtnTypes = Regex.Split(retTypeList, @",(?![^(]*\))");
                         sqlParm1.Value = rtnTypes.Length;
 
                         sqlCmd2.ExecuteNonQuery();

@@ -9,12 +9,12 @@ namespace IBM.Data.Tools.Provider.Informix
 {
     public class ViewIfx : VSView
     {
-        IBM.Data.Tools.Provider.Common.VSConnection vsConnection;
+        VSConnection vsConnection;
         /// <summary>
         /// The connection is also passed to the base class; the vsConnection field keeps a second
         /// reference to it.
         /// </summary>
-        public ViewIfx(IBM.Data.Tools.Provider.Common.VSConnection vsConnection) : base(vsConnection)
+        public ViewIfx(VSConnection vsConnection) : base(vsConnection)
         {
             this.vsConnection = vsConnection;
         }
@@ -28,7 +28,7 @@ namespace IBM.Data.Tools.Provider.Informix
             return value == null ? null : value.Replace("'", "''");
         }
 
-        public override IBM.Data.Tools.Provider.Common.VSCommand GetDbObject()
+        public override VSCommand GetDbObject()
         {
             string whereClause = null;
 
