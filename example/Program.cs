@@ -40,7 +40,7 @@ namespace Example
 			DataRow table = tables.Select("tabtype = 'T'")[0];
 			string owner = (string)table["owner"], tableName = (string)table["tabname"];
 
-			// J1: the add-in loads the provider.
+			// The add-in loads the provider.
 			IfxVSProvider provider = new IfxVSProvider();
 			DataTable types = new DataTable();
 			types.Columns.Add("TYPE");
@@ -55,7 +55,7 @@ namespace Example
 				"Features", String.Join(", ", provider.ListOfFeatures.Select(feature => feature.Key + "=" + feature.Value)),
 				"BYTE", provider.ListOfDatabaseTypeToDbTypeInst["BYTE"] + ", " + provider.ListOfDatabaseTypeToFWTypeInst["BYTE"]));
 
-			// J3 and J4
+			// Connection strings and type names
 			string error, missingError;
 			string missing = "Database=" + Path.Combine(Path.GetTempPath(), "no_such_folder_" + Guid.NewGuid().ToString("N"), "stores.db");
 			bool good = provider.TestConn(connStr, out error);
@@ -63,12 +63,12 @@ namespace Example
 			Print("TestConn", Pairs("this database", good + " " + error, "a missing folder", bad + " " + missingError));
 			Print("ConvertToDbType", Pairs("Integer", provider.ConvertToDbType("Integer"), "Decimal", provider.ConvertToDbType("Decimal"), "LVarChar", provider.ConvertToDbType("LVarChar")));
 
-			// J2
+			// The connection
 			VSConnection vsConn = provider.CreateConnection(conn);
 			Print("CreateConnection", Pairs("VSConnection", vsConn.GetType().Name, "ServerType", vsConn.ServerType,
 				"ServerVersion", vsConn.ServerVersion, "State afterwards", conn.State));
 
-			// J7 to J9
+			// Functions
 			FunctionIfx functions = (FunctionIfx)vsConn.CreateVSFunc();
 			DataTable functionList = functions.GetVSDataTable();
 			Print("Functions", functionList.DefaultView.ToTable(false, "FUNCSCHEMA", "FUNCNAME", "SPECIFICNAME", "LANGUAGE", "PARM_COUNT", "RESULT_COLS", "REMARKS"));
@@ -86,7 +86,7 @@ namespace Example
 			Print("GetSourceSQL", Fill(provider, functions.GetSourceSQL(schema, functionName)));
 			conn.Close();
 
-			// J10
+			// Indexes
 			IndexIfx indexes = (IndexIfx)vsConn.CreateVSIndex();
 			Print("Index columns", indexes.GetVSDataTable().DefaultView.ToTable(false, "INDSCHEMA", "INDNAME", "TABNAME", "UNIQUERULE", "INDEXTYPE", "USER_DEFINED", "COLNAME", "COLSEQ"));
 			indexes.Filter = new FilterInfo { NamePattern = tableName };
@@ -97,7 +97,7 @@ namespace Example
 				Print("Index details of " + row["tabname"], indexes.GetVSDataTableDetails((string)row["owner"], (string)row["tabname"]).DefaultView.ToTable(false, "INDNAME", "COLNAME", "COLSEQ", "TYPENAME"));
 			}
 
-			// J11
+			// Views
 			ViewIfx views = (ViewIfx)vsConn.CreateVSView();
 			DataTable viewList = views.GetVSDataTable();
 			Print("Views", viewList);
@@ -119,7 +119,7 @@ namespace Example
 			Print("Table details of " + tableName, views.GetVSDataTableDetails(owner, tableName)
 				.DefaultView.ToTable(false, "COLNAME", "TYPENAME", "LENGTH", "SCALE", "NULLS", "KEYSEQ"));
 
-			// J5
+			// Data adapters
 			VSDataAdapter adapter = provider.CreateDASetAllCommands(new VSCommand(Command(conn, "select * from " + tableName)));
 			DbDataAdapter dataAdapter = adapter.DbDataAdapterInst;
 			Print("CreateDASetAllCommands", Pairs("InsertCommand", dataAdapter.InsertCommand.CommandText,
@@ -132,7 +132,7 @@ namespace Example
 			int updated = dataAdapter.Update(data);
 			Print(updated + " row updated, read back", Query(conn, "select * from " + tableName));
 
-			// J6
+			// Routine parameters
 			VSCommand routine = new VSCommand(Command(conn, functionName));
 			routine.DbCommandInst.CommandType = CommandType.StoredProcedure;
 			conn.Open();
@@ -145,7 +145,7 @@ namespace Example
 				parameters.Rows.Add(parameter.ParameterName, parameter.DbType);
 			Print("DeriveParameters of " + functionName, parameters);
 
-			// J12: the IDE creates the converter with its DataConnection.
+			// The IDE creates the converter with its DataConnection.
 			IfxObjectIdentifierConverter converter = new IfxObjectIdentifierConverter(new DataConnection());
 			string quoted = "\"" + owner + "\".\"" + tableName + "\"";
 			Print("Identifiers", Pairs(
@@ -157,7 +157,7 @@ namespace Example
 				"Table, 2 parts", converter.ConvertToString("Table", new object[] { owner, tableName }, DataObjectIdentifierFormat.None),
 				"ConvertToIdentifier " + quoted, String.Join(" | ", converter.ConvertToIdentifier("Table", quoted))));
 
-			// J13
+			// Connection settings
 			DataConnIfx dataConn = (DataConnIfx)vsConn.CreateDataConn();
 			dataConn.Timeout = 30;
 			dataConn.CurrentSchema = owner;
